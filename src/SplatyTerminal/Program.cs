@@ -1,0 +1,121 @@
+using SplatyScriptParser;
+using System;
+using System.Net;
+using System.Threading;
+
+namespace SplatyTerminal
+{
+    class Program
+    {
+        public static string Version = "0.1-Alpha";
+
+        public static string GetURLFile(string file) {
+            return "https://updates.example/_data_backup_/raw/master/"+file;
+        }
+
+        public static string GetOnlineSplatyVersionPath() {
+            return "https://updates.example/_data_backup_/master/info.inf";
+        }
+
+        public static string GetSplatyVer() {
+            string[] values = System.IO.File.ReadAllLines(System.IO.Path.GetPathRoot(Environment.SystemDirectory) +"\\Splaty\\Info.inf");
+            return values[0];
+        }
+
+        public static string ReadFile(string urlfile) {
+            WebClient Client = new WebClient();
+
+            string result = Client.DownloadString(GetURLFile(urlfile));
+
+            return result;
+        }
+
+        public static string TransformLine(string line)
+        {
+            int forintdown=0;
+            char[] lines = line.ToCharArray();
+            foreach (char ss in lines)
+            {
+                string sss = ss.ToString();
+                if (sss == " " || sss == "\t" || sss == "\r") forintdown++;
+                else break;
+            }
+            return line.Substring(forintdown);
+        }
+
+        static void Main(string[] args) {
+            Console.ForegroundColor = ConsoleColor.Magenta;
+            Console.Write("-- SplatyScript Terminal --\n");
+            Console.ForegroundColor = ConsoleColor.Green;
+            Console.Write("Info:\nSplatyScript Parser Version:");
+            try
+            {
+                Console.ForegroundColor = ConsoleColor.Blue;
+                Console.WriteLine(GetSplatyVer());
+            }
+            catch
+            {
+                Console.WriteLine("Error while reading version.");
+            }
+            Console.ForegroundColor = ConsoleColor.Green;
+            Console.Write("Terminal ver:");
+            Console.ForegroundColor = ConsoleColor.Blue;
+            Console.WriteLine(Version);
+            //Check version
+            try
+            {
+                if (Version != GetSplatyVer())
+                {
+                    Console.ForegroundColor = ConsoleColor.Red;
+                    Console.WriteLine("This Terminal is out-dated.");
+                }
+            }
+            catch
+            {
+            }
+
+            Console.ForegroundColor = ConsoleColor.Yellow;
+            Console.WriteLine("Type any SplatyScript comand to execute; Type 'update' to check for SplatyScript updates, and 'exit' to exit.");
+            Console.ForegroundColor = ConsoleColor.White;
+            ComandRunner runner = new ComandRunner();
+            while (true)
+            {
+                
+                string comand = Console.ReadLine();
+                if (comand.ToLower() == "exit") return;
+                if(comand.ToLower() == "update")
+                {
+                    Console.WriteLine("Checking for updates ...");
+                    WebClient WebClient = new WebClient();
+                    string version = WebClient.DownloadString(GetOnlineSplatyVersionPath());
+                    if (version != Version)
+                    {
+                        Console.WriteLine("New version detected, updating SplatyScript...");
+                        WebClient client = new WebClient();
+                        string vv = GetOnlineSplatyVersionPath();
+                        string term = GetURLFile("SplatyTerminal.exe");
+                        string runner1 = GetURLFile("Splaty.exe");
+                        string path = System.IO.Path.GetPathRoot(Environment.SystemDirectory);
+                        string splatypath = path + "\\Splaty";
+                        System.IO.File.WriteAllText(splatypath + "\\Info.inf", client.DownloadString(vv));
+                        byte[] term_dat = client.DownloadData(term);
+                        byte[] runner_dat = client.DownloadData(runner1);
+                        System.IO.File.WriteAllBytes(splatypath + "\\Splaty.exe", runner_dat);
+                        string desktoppath = System.Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
+                        System.IO.File.WriteAllBytes(desktoppath + "\\Splaty Terminal NEW.exe", term_dat);
+
+                        Console.WriteLine("SplatyScript updated with sucess. The new terminal has installed on desktop, this will be close.");
+                        Thread.Sleep(1200);
+                        return;
+                    }
+                    Console.WriteLine("No updates found. This is the last update.");
+                }
+                else
+                {
+                    string trasndd = TransformLine(comand);
+                    runner.DoComand(trasndd);
+                }
+            }
+        }
+    }
+}
