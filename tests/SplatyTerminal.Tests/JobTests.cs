@@ -1,0 +1,61 @@
+using System;
+using Xunit;
+
+namespace SplatyTerminal.Tests
+{
+    public class JobTests
+    {
+        static string After(string output)
+        {
+            return output.Substring(output.IndexOf("'exit' to exit.\n") + "'exit' to exit.\n".Length);
+        }
+
+        [Fact]
+        public void StartAndExit()
+        {
+            string output = Terminal.Run();
+            Assert.StartsWith("-- SplatyScript Terminal --\nInfo:\nSplatyScript Parser Version:Error while reading version.\nTerminal ver:0.1-Alpha\n", output);
+            Assert.DoesNotContain("out-dated", output);
+        }
+
+        [Fact]
+        public void VariablesAndOutput()
+        {
+            string output = Terminal.Run("var a:int=5", "  var s:string=hello%world", "print a", "set a 7", "# println a", "println a", "println s");
+            Assert.Equal("57\nhello world\n", After(output));
+        }
+
+        [Fact]
+        public void ArithmeticAndText()
+        {
+            string output = Terminal.Run("var a:int=5", "calc a + 3", "println a", "calc a / 3", "println a",
+                "var s:string=hello", "calc s + !!", "println s", "var t:string=x", "substring s 1 3 t", "println t",
+                "var r:int=0", "ran 1 3 r", "println r");
+            Assert.Matches("^8\n2\nhello!!\nell\n[12]\n$", After(output));
+        }
+
+        [Fact]
+        public void ConditionsAndLoops()
+        {
+            string output = Terminal.Run("var a:int=3", "if a == 3", "println yes", "end_if", "if a > 3", "println no", "end_if",
+                "var i:int=0", "while i < 3", "print i", "calc i + 1", "end_while", "println %");
+            Assert.Equal("yes\n012 \n", After(output));
+        }
+
+        [Fact]
+        public void Arrays()
+        {
+            string output = Terminal.Run("var arr:_array=3", "var i:int=0", "set arr@i ten", "println arr@i", "set i 1", "println arr@i", "println arr.length");
+            Assert.Equal("ten\n\n3\n", After(output));
+        }
+
+        [Fact]
+        public void ConsoleAndInput()
+        {
+            string output = Terminal.Run("set_fore_color 12", "set_back_color 1", "set_cursor_pos 10 5", "var x:int=9", "set x get_cursor_x",
+                "title My%Title", "beep", "pause", "println skipped", "var n:string=0", "set n read", "typed", "println n");
+            Assert.EndsWith("typed\n", output);
+            Assert.DoesNotContain("skipped", output);
+        }
+    }
+}
