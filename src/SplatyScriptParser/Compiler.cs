@@ -126,7 +126,7 @@ namespace SplatyScriptParser
 
             if(a != null)
             {
-                if (a.Type != "_array")
+                if (a.Type != "_array" && !(a is Method))
                 {
                     returnobj = a.Value;
                 }     
@@ -603,8 +603,7 @@ namespace SplatyScriptParser
                 Method  func = this.MByName(coms[index]);
                 ComandRunner cc = new ComandRunner(false);
                 cc.MName = func.Name; cc.IsMethod = true;
-                cc.Variables = func.Input;
-                List<Variable> backuplist = func.Input;
+                cc.Variables = func.Input.ConvertAll(input => new Variable(input.Name, input.Type, null));
 
                 
                 for (int index1 = 1; index1 < coms.Length - index; index1++) {
@@ -620,7 +619,6 @@ namespace SplatyScriptParser
                 {
                     cc.DoComand(code);
                 }
-                func.Input = backuplist;
                 return func.Value;
             }
             return null;
@@ -658,15 +656,6 @@ namespace SplatyScriptParser
                         }
                     }
                 }
-            }
-            
-            
-            if (valii != null) return;
-            Method func = this.MByName(coms[2]);
-
-            if (func!=null)
-            {
-                var.Value = this.InvokeFunction(coms, 2);
             }
 
         }

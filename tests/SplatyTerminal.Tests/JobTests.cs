@@ -43,6 +43,24 @@ namespace SplatyTerminal.Tests
         }
 
         [Fact]
+        public void Functions()
+        {
+            string output = Terminal.Run("function sq a:int", "var r:int=0", "set r a", "calc r * a", "return r", "end",
+                "var y:int=0", "set y sq 3", "println y", "set y sq 4", "println y",
+                "function cnt n:int", "var k:int=0", "while k < n", "print k", "calc k + 1", "end_while", "println %", "end",
+                "cnt 3", "cnt 4");
+            Assert.Equal("9\n16\n012 \n0123 \n", After(output));
+        }
+
+        [Fact]
+        public void FunctionWithoutReturnRunsOncePerCall()
+        {
+            string output = Terminal.Run("function greet who:string", "print hi%", "println who", "end",
+                "call greet bob", "var x:string=0", "set x greet ann");
+            Assert.Equal("hi bob\nhi ann\n", After(output));
+        }
+
+        [Fact]
         public void Arrays()
         {
             string output = Terminal.Run("var arr:_array=3", "var i:int=0", "set arr@i ten", "println arr@i", "set i 1", "println arr@i", "println arr.length");
