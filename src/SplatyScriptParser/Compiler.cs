@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Text.RegularExpressions;
 
 namespace SplatyScriptParser
 {
@@ -525,15 +526,15 @@ namespace SplatyScriptParser
                         }
                         foreach (Method mym in cc.Methods)
                         {
-                            Method newmeth = new Method(var.Name + "." + mym.Name, mym.Input, mym.InCode);
+                            Method newmeth = new Method(var.Name + "." + mym.Name, mym.Input, (string[])mym.InCode.Clone());
                             for (int index1 = 0; index1 < newmeth.InCode.Length; index1++)
                             {
                                 
                                 foreach (Variable var1 in cc.Variables)
                                 {
-                                    if (newmeth.InCode[index1].Contains(var1.Name))
+                                    if (var1.Name != "read" && newmeth.InCode[index1].Contains(var1.Name))
                                     {
-                                        newmeth.InCode[index1] = newmeth.InCode[index1].Replace("\n" + var1.Name, "\n" + var.Name + "." + var1.Name);
+                                        newmeth.InCode[index1] = Regex.Replace(newmeth.InCode[index1], "(?<=^| )" + Regex.Escape(var1.Name) + "(?= |$)", var.Name + "." + var1.Name);
                                     }
                                 }
 

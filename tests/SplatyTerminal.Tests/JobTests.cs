@@ -61,6 +61,24 @@ namespace SplatyTerminal.Tests
         }
 
         [Fact]
+        public void Classes()
+        {
+            string output = Terminal.Run("class Dog", "var name:string=rex", "function bark", "print woof%", "println name", "end",
+                "function rename n:string", "set name n", "end", "function twice", "bark", "bark", "end", "end_class",
+                "var d:Dog=0", "var e:Dog=0", "d.rename fido", "d.bark", "e.bark", "d.twice",
+                "class Puppy", "der Dog", "var age:int=1", "end_class", "var p:Puppy=0", "p.bark", "println p.age");
+            Assert.Equal("woof fido\nwoof rex\nwoof fido\nwoof fido\nwoof rex\n1\n", After(output));
+        }
+
+        [Fact]
+        public void MethodSetsFieldFromRead()
+        {
+            string output = Terminal.Run("class Dog", "var name:string=rex", "function ask", "set name read", "end", "end_class",
+                "var d:Dog=0", "d.ask", "fido", "println d.name");
+            Assert.Equal("fido\n", After(output));
+        }
+
+        [Fact]
         public void Arrays()
         {
             string output = Terminal.Run("var arr:_array=3", "var i:int=0", "set arr@i ten", "println arr@i", "set i 1", "println arr@i", "println arr.length");
