@@ -78,6 +78,7 @@ namespace SplatyTerminal
             Console.WriteLine("Type any SplatyScript comand to execute; Type 'update' to check for SplatyScript updates, and 'exit' to exit.");
             Console.ForegroundColor = ConsoleColor.White;
             ComandRunner runner = new ComandRunner();
+            runner.Dir = Environment.CurrentDirectory;
             while (true)
             {
                 

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using Xunit;
 
 namespace SplatyTerminal.Tests
@@ -83,6 +84,16 @@ namespace SplatyTerminal.Tests
         {
             string output = Terminal.Run("var arr:_array=3", "var i:int=0", "set arr@i ten", "println arr@i", "set i 1", "println arr@i", "println arr.length");
             Assert.Equal("ten\n\n3\n", After(output));
+        }
+
+        [Fact]
+        public void Files()
+        {
+            string dir = Terminal.NewFolder();
+            File.WriteAllText(Path.Combine(dir, "lib.ss"), "println from%import\nvar imported:int=42\n");
+            string output = Terminal.RunIn(dir, "io_make dir out", "io_make file out/a.txt text", "var v:string=0", "io_read v out/a.txt", "println v",
+                "import lib.ss", "println imported");
+            Assert.Equal("text\nfrom import\n42\n", After(output));
         }
 
         [Fact]
