@@ -9,12 +9,14 @@ namespace SplatyTerminal
     {
         public static string Version = "0.1-Alpha";
 
+        public static string UpdateServer = Environment.GetEnvironmentVariable("SPLATY_UPDATE_SERVER") ?? "https://updates.example/_data_backup_/";
+
         public static string GetURLFile(string file) {
-            return "https://updates.example/_data_backup_/raw/master/"+file;
+            return UpdateServer + "raw/master/"+file;
         }
 
         public static string GetOnlineSplatyVersionPath() {
-            return "https://updates.example/_data_backup_/master/info.inf";
+            return UpdateServer + "master/info.inf";
         }
 
         public static string GetSplatyVer() {

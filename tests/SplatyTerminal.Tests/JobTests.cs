@@ -91,7 +91,7 @@ namespace SplatyTerminal.Tests
         {
             string dir = Terminal.NewFolder();
             File.WriteAllText(Path.Combine(dir, "lib.ss"), "println from%import\nvar imported:int=42\n");
-            string output = Terminal.RunIn(dir, "io_make dir out", "io_make file out/a.txt text", "var v:string=0", "io_read v out/a.txt", "println v",
+            string output = Terminal.RunIn(dir, null, "io_make dir out", "io_make file out/a.txt text", "var v:string=0", "io_read v out/a.txt", "println v",
                 "import lib.ss", "println imported");
             Assert.Equal("text\nfrom import\n42\n", After(output));
         }

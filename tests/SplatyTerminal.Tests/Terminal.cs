@@ -16,15 +16,16 @@ namespace SplatyTerminal.Tests
 
         public static string Run(params string[] lines)
         {
-            return RunIn(NewFolder(), lines);
+            return RunIn(NewFolder(), null, lines);
         }
 
-        public static string RunIn(string dir, params string[] lines)
+        public static string RunIn(string dir, string updateServer, params string[] lines)
         {
             ProcessStartInfo info = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "SplatyTerminal.dll") + "\"");
             info.WorkingDirectory = dir;
             info.RedirectStandardInput = true;
             info.RedirectStandardOutput = true;
+            if (updateServer != null) info.Environment["SPLATY_UPDATE_SERVER"] = updateServer;
             using (Process process = Process.Start(info))
             {
                 process.StandardInput.Write(string.Join("\n", lines) + "\nexit\n");
