@@ -87,6 +87,7 @@ namespace SplatyScriptParser
         private Method Current = null;
         public string MName = null;
         public bool IsMethod = false;
+        private bool Returned = false;
 
         public static ComandRunner ScriptParser;
 
@@ -207,8 +208,8 @@ namespace SplatyScriptParser
             object a2 = this.GetValue(arg2);
             bool isnum = ContainsNum(a1 + string.Empty) && this.ContainsNum(a2 + string.Empty);
 
-            object v1 = this.GetValue(arg1);
-            object v2 = this.GetValue(arg2);
+            object v1 = a1;
+            object v2 = a2;
 
             if (cond_symbol == "==") { if (v1 + string.Empty == v2 + string.Empty) ifcondition = true; }
             else { if (cond_symbol == "!=") { string v11 = v1 + string.Empty; string v22 = v2 + string.Empty; if (v22 != v11) ifcondition = true; } else { if (cond_symbol == ">") { if (isnum && int.Parse(a1 + string.Empty) > int.Parse(a2 + string.Empty)) ifcondition = true; } else { if (cond_symbol == "<") { if (isnum && int.Parse(a1 + string.Empty) < int.Parse(a2 + string.Empty)) ifcondition = true; } else { if (cond_symbol == ">=") { if (isnum && int.Parse(a1 + string.Empty) >= int.Parse(a2 + string.Empty)) ifcondition = true; } else { if (cond_symbol == "<=") { if (isnum && int.Parse(a1 + string.Empty) <= int.Parse(a2 + string.Empty)) ifcondition = true; } } } } } }
@@ -217,7 +218,8 @@ namespace SplatyScriptParser
         }
 
         private bool ContainsNum(string obj) {
-            return (obj.Contains("0") || obj.Contains("1") || obj.Contains("2") || obj.Contains("3") || obj.Contains("4") || obj.Contains("5") || obj.Contains("6") || obj.Contains("7") || obj.Contains("8") || obj.Contains("9"));
+            int num;
+            return (obj.Contains("0") || obj.Contains("1") || obj.Contains("2") || obj.Contains("3") || obj.Contains("4") || obj.Contains("5") || obj.Contains("6") || obj.Contains("7") || obj.Contains("8") || obj.Contains("9")) && int.TryParse(obj, out num);
         }
 
         public static string[] COMS;
@@ -231,6 +233,7 @@ namespace SplatyScriptParser
         public void DoComand(string comand)
         {
             Line = Line + 1;
+            if (this.Returned) return;
 
             if (string.IsNullOrEmpty(comand) || string.IsNullOrWhiteSpace(comand)) return;
             ComandRunner.com = comand;
@@ -275,7 +278,7 @@ namespace SplatyScriptParser
                     {
                         this.OpenedWhile = false;
                         while_end_condition = this.GetCondition(this.WhileCondition);
-                        while (while_end_condition)
+                        while (while_end_condition && !this.Returned)
                         {
                             for(int index1 = 0; index1 < WhileCode.Count; index1++)
                             {
@@ -343,6 +346,7 @@ namespace SplatyScriptParser
                     object valuereturned = this.GetValue(coms[1]);
                     Method func = ComandRunner.ScriptParser.MByName(MName);
                     if (func != null) func.Value = valuereturned;
+                    this.Returned = true;
                     return;
                 }
                 if (maincom == "print")
@@ -379,7 +383,7 @@ namespace SplatyScriptParser
                 }
                 if (maincom == "io_make")
                 {
-                    string opt = GetValue(coms[1]) + string.Empty.ToLower();
+                    string opt = (GetValue(coms[1]) + string.Empty).ToLower();
                     if (opt == "file")
                     {
                         System.IO.File.WriteAllText(GetValue(coms[2]) + string.Empty, GetValue(coms[3]) + string.Empty);
@@ -396,7 +400,7 @@ namespace SplatyScriptParser
                 if (maincom == "io_read")
                 {
                     Variable var1 = this.ByName(coms[1]);
-                    string filepath = coms[2];
+                    string filepath = GetValue(coms[2]) + string.Empty;
                     var1.Value = System.IO.File.ReadAllText(filepath);
                     return;
                 }
@@ -519,7 +523,7 @@ namespace SplatyScriptParser
                                 }
                                 else
                                 {
-                                    Array array1 = new Array(var.Name + "." + var1.Name, ((Array)var1).Values);
+                                    Array array1 = new Array(var.Name + "." + var1.Name, System.Array.ConvertAll(((Array)var1).Values, value => value == null ? null : new Variable(value.Name, value.Type, value.Value)));
                                     this.Variables.Add(array1);
                                 }
                             }
@@ -534,7 +538,7 @@ namespace SplatyScriptParser
                                 {
                                     if (var1.Name != "read" && newmeth.InCode[index1].Contains(var1.Name))
                                     {
-                                        newmeth.InCode[index1] = Regex.Replace(newmeth.InCode[index1], "(?<=^| )" + Regex.Escape(var1.Name) + "(?= |$)", var.Name + "." + var1.Name);
+                                        newmeth.InCode[index1] = Regex.Replace(newmeth.InCode[index1], "(?<=^| |@)" + Regex.Escape(var1.Name) + "(?= |$|@)", var.Name + "." + var1.Name);
                                     }
                                 }
 
@@ -604,6 +608,7 @@ namespace SplatyScriptParser
                 Method  func = this.MByName(coms[index]);
                 ComandRunner cc = new ComandRunner(false);
                 cc.MName = func.Name; cc.IsMethod = true;
+                func.Value = null;
                 cc.Variables = func.Input.ConvertAll(input => new Variable(input.Name, input.Type, null));
 
                 

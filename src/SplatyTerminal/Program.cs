@@ -85,33 +85,40 @@ namespace SplatyTerminal
             {
                 
                 string comand = Console.ReadLine();
-                if (comand.ToLower() == "exit") return;
+                if (comand == null || comand.ToLower() == "exit") return;
                 if(comand.ToLower() == "update")
                 {
                     Console.WriteLine("Checking for updates ...");
-                    WebClient WebClient = new WebClient();
-                    string version = WebClient.DownloadString(GetOnlineSplatyVersionPath());
-                    if (version != Version)
+                    try
                     {
-                        Console.WriteLine("New version detected, updating SplatyScript...");
-                        WebClient client = new WebClient();
-                        string vv = GetOnlineSplatyVersionPath();
-                        string term = GetURLFile("SplatyTerminal.exe");
-                        string runner1 = GetURLFile("Splaty.exe");
-                        string path = System.IO.Path.GetPathRoot(Environment.SystemDirectory);
-                        string splatypath = path + "\\Splaty";
-                        System.IO.File.WriteAllText(splatypath + "\\Info.inf", client.DownloadString(vv));
-                        byte[] term_dat = client.DownloadData(term);
-                        byte[] runner_dat = client.DownloadData(runner1);
-                        System.IO.File.WriteAllBytes(splatypath + "\\Splaty.exe", runner_dat);
-                        string desktoppath = System.Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
-                        System.IO.File.WriteAllBytes(desktoppath + "\\Splaty Terminal NEW.exe", term_dat);
+                        WebClient WebClient = new WebClient();
+                        string version = WebClient.DownloadString(GetOnlineSplatyVersionPath());
+                        if (version != Version)
+                        {
+                            Console.WriteLine("New version detected, updating SplatyScript...");
+                            WebClient client = new WebClient();
+                            string vv = GetOnlineSplatyVersionPath();
+                            string term = GetURLFile("SplatyTerminal.exe");
+                            string runner1 = GetURLFile("Splaty.exe");
+                            string path = System.IO.Path.GetPathRoot(Environment.SystemDirectory);
+                            string splatypath = path + "\\Splaty";
+                            byte[] term_dat = client.DownloadData(term);
+                            byte[] runner_dat = client.DownloadData(runner1);
+                            System.IO.File.WriteAllBytes(splatypath + "\\Splaty.exe", runner_dat);
+                            string desktoppath = System.Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
+                            System.IO.File.WriteAllBytes(desktoppath + "\\Splaty Terminal NEW.exe", term_dat);
+                            System.IO.File.WriteAllText(splatypath + "\\Info.inf", client.DownloadString(vv));
 
-                        Console.WriteLine("SplatyScript updated with sucess. The new terminal has installed on desktop, this will be close.");
-                        Thread.Sleep(1200);
-                        return;
+                            Console.WriteLine("SplatyScript updated with sucess. The new terminal has installed on desktop, this will be close.");
+                            Thread.Sleep(1200);
+                            return;
+                        }
+                        Console.WriteLine("No updates found. This is the last update.");
                     }
-                    Console.WriteLine("No updates found. This is the last update.");
+                    catch (WebException)
+                    {
+                        Console.WriteLine("Error while updating.");
+                    }
                 }
                 else
                 {

@@ -31,16 +31,16 @@ namespace SplatyTerminal.Tests
         {
             string output = Terminal.Run("var a:int=5", "calc a + 3", "println a", "calc a / 3", "println a",
                 "var s:string=hello", "calc s + !!", "println s", "var t:string=x", "substring s 1 3 t", "println t",
-                "var r:int=0", "ran 1 3 r", "println r");
-            Assert.Matches("^8\n2\nhello!!\nell\n[12]\n$", After(output));
+                "var r:int=0", "ran 1 3 r", "println r", "var u:string=a1", "calc u + 2", "println u");
+            Assert.Matches("^8\n2\nhello!!\nell\n[12]\na12\n$", After(output));
         }
 
         [Fact]
         public void ConditionsAndLoops()
         {
             string output = Terminal.Run("var a:int=3", "if a == 3", "println yes", "end_if", "if a > 3", "println no", "end_if",
-                "var i:int=0", "while i < 3", "print i", "calc i + 1", "end_while", "println %");
-            Assert.Equal("yes\n012 \n", After(output));
+                "var i:int=0", "while i < 3", "print i", "calc i + 1", "end_while", "println %", "if read == yes", "yes", "println read%once", "end_if");
+            Assert.Equal("yes\n012 \nread once\n", After(output));
         }
 
         [Fact]
@@ -51,6 +51,15 @@ namespace SplatyTerminal.Tests
                 "function cnt n:int", "var k:int=0", "while k < n", "print k", "calc k + 1", "end_while", "println %", "end",
                 "cnt 3", "cnt 4");
             Assert.Equal("9\n16\n012 \n0123 \n", After(output));
+        }
+
+        [Fact]
+        public void ReturnEndsTheCall()
+        {
+            string output = Terminal.Run("function pick a:int", "if a == 1", "return one", "end_if", "var k:int=0", "while k < a", "calc k + 1",
+                "if k == 2", "return two", "end_if", "end_while", "end",
+                "var y:string=0", "set y pick 1", "println y", "set y pick 5", "println y", "set y pick 0", "if y == two", "println stale", "end_if");
+            Assert.Equal("one\ntwo\n", After(output));
         }
 
         [Fact]
@@ -67,8 +76,10 @@ namespace SplatyTerminal.Tests
             string output = Terminal.Run("class Dog", "var name:string=rex", "function bark", "print woof%", "println name", "end",
                 "function rename n:string", "set name n", "end", "function twice", "bark", "bark", "end", "end_class",
                 "var d:Dog=0", "var e:Dog=0", "d.rename fido", "d.bark", "e.bark", "d.twice",
-                "class Puppy", "der Dog", "var age:int=1", "end_class", "var p:Puppy=0", "p.bark", "println p.age");
-            Assert.Equal("woof fido\nwoof rex\nwoof fido\nwoof fido\nwoof rex\n1\n", After(output));
+                "class Puppy", "der Dog", "var age:int=1", "end_class", "var p:Puppy=0", "p.bark", "println p.age",
+                "class Box", "var arr:_array=2", "var i:int=1", "set arr@0 a", "function put v:string", "set arr@i v", "end", "end_class",
+                "var b:Box=0", "var c:Box=0", "b.put x", "set b.arr@0 y", "println b.arr@1", "println c.arr@1", "println c.arr@0");
+            Assert.Equal("woof fido\nwoof rex\nwoof fido\nwoof fido\nwoof rex\n1\nx\n\na\n", After(output));
         }
 
         [Fact]

@@ -59,5 +59,14 @@ namespace SplatyTerminal.Tests
                 Assert.Contains("Checking for updates ...\nNo updates found. This is the last update.\n", output);
             }
         }
+
+        [Fact]
+        public void UpdateWithServerUnreachableKeepsTheSession()
+        {
+            string address;
+            Serve(Terminal.NewFolder(), out address).Close();
+            string output = Terminal.RunIn(Terminal.NewFolder(), address, "update", "println still%here");
+            Assert.Contains("Checking for updates ...\nError while updating.\nstill here\n", output);
+        }
     }
 }
