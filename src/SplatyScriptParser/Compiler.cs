@@ -219,7 +219,7 @@ namespace SplatyScriptParser
 
         private bool ContainsNum(string obj) {
             int num;
-            return (obj.Contains("0") || obj.Contains("1") || obj.Contains("2") || obj.Contains("3") || obj.Contains("4") || obj.Contains("5") || obj.Contains("6") || obj.Contains("7") || obj.Contains("8") || obj.Contains("9")) && int.TryParse(obj, out num);
+            return int.TryParse(obj, out num);
         }
 
         public static string[] COMS;
