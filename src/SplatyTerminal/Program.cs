@@ -27,22 +27,18 @@ namespace SplatyTerminal
         public static string ReadFile(string urlfile) {
             WebClient Client = new WebClient();
 
-            string result = Client.DownloadString(GetURLFile(urlfile));
-
-            return result;
+            return Client.DownloadString(GetURLFile(urlfile));
         }
 
         public static string TransformLine(string line)
         {
-            int forintdown=0;
-            char[] lines = line.ToCharArray();
-            foreach (char ss in lines)
+            int indent=0;
+            foreach (char c in line)
             {
-                string sss = ss.ToString();
-                if (sss == " " || sss == "\t" || sss == "\r") forintdown++;
+                if (c == ' ' || c == '\t' || c == '\r') indent++;
                 else break;
             }
-            return line.Substring(forintdown);
+            return line.Substring(indent);
         }
 
         static void Main(string[] args) {
@@ -97,17 +93,17 @@ namespace SplatyTerminal
                         {
                             Console.WriteLine("New version detected, updating SplatyScript...");
                             WebClient client = new WebClient();
-                            string vv = GetOnlineSplatyVersionPath();
-                            string term = GetURLFile("SplatyTerminal.exe");
-                            string runner1 = GetURLFile("Splaty.exe");
+                            string versionpath = GetOnlineSplatyVersionPath();
+                            string termurl = GetURLFile("SplatyTerminal.exe");
+                            string runnerurl = GetURLFile("Splaty.exe");
                             string path = System.IO.Path.GetPathRoot(Environment.SystemDirectory);
                             string splatypath = path + "\\Splaty";
-                            byte[] term_dat = client.DownloadData(term);
-                            byte[] runner_dat = client.DownloadData(runner1);
+                            byte[] term_dat = client.DownloadData(termurl);
+                            byte[] runner_dat = client.DownloadData(runnerurl);
                             System.IO.File.WriteAllBytes(splatypath + "\\Splaty.exe", runner_dat);
                             string desktoppath = System.Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
                             System.IO.File.WriteAllBytes(desktoppath + "\\Splaty Terminal NEW.exe", term_dat);
-                            System.IO.File.WriteAllText(splatypath + "\\Info.inf", client.DownloadString(vv));
+                            System.IO.File.WriteAllText(splatypath + "\\Info.inf", client.DownloadString(versionpath));
 
                             Console.WriteLine("SplatyScript updated with sucess. The new terminal has installed on desktop, this will be close.");
                             Thread.Sleep(1200);
@@ -122,8 +118,7 @@ namespace SplatyTerminal
                 }
                 else
                 {
-                    string trasndd = TransformLine(comand);
-                    runner.DoComand(trasndd);
+                    runner.DoComand(TransformLine(comand));
                 }
             }
         }
