@@ -197,9 +197,8 @@ namespace SplatyScriptParser
             bool ifcondition = false;
 
 
-            string com = code;
-            ComandRunner.com = com;
-            string[] coms = com.Split(' ');
+            ComandRunner.com = code;
+            string[] coms = code.Split(' ');
             string arg1 = coms[1];
             string cond_symbol = coms[2];
             string arg2 = coms[3];
@@ -208,11 +207,8 @@ namespace SplatyScriptParser
             object a2 = this.GetValue(arg2);
             bool isnum = ContainsNum(a1 + string.Empty) && this.ContainsNum(a2 + string.Empty);
 
-            object v1 = a1;
-            object v2 = a2;
-
-            if (cond_symbol == "==") { if (v1 + string.Empty == v2 + string.Empty) ifcondition = true; }
-            else { if (cond_symbol == "!=") { string v11 = v1 + string.Empty; string v22 = v2 + string.Empty; if (v22 != v11) ifcondition = true; } else { if (cond_symbol == ">") { if (isnum && int.Parse(a1 + string.Empty) > int.Parse(a2 + string.Empty)) ifcondition = true; } else { if (cond_symbol == "<") { if (isnum && int.Parse(a1 + string.Empty) < int.Parse(a2 + string.Empty)) ifcondition = true; } else { if (cond_symbol == ">=") { if (isnum && int.Parse(a1 + string.Empty) >= int.Parse(a2 + string.Empty)) ifcondition = true; } else { if (cond_symbol == "<=") { if (isnum && int.Parse(a1 + string.Empty) <= int.Parse(a2 + string.Empty)) ifcondition = true; } } } } } }
+            if (cond_symbol == "==") { if (a1 + string.Empty == a2 + string.Empty) ifcondition = true; }
+            else { if (cond_symbol == "!=") { if (a2 + string.Empty != a1 + string.Empty) ifcondition = true; } else { if (cond_symbol == ">") { if (isnum && int.Parse(a1 + string.Empty) > int.Parse(a2 + string.Empty)) ifcondition = true; } else { if (cond_symbol == "<") { if (isnum && int.Parse(a1 + string.Empty) < int.Parse(a2 + string.Empty)) ifcondition = true; } else { if (cond_symbol == ">=") { if (isnum && int.Parse(a1 + string.Empty) >= int.Parse(a2 + string.Empty)) ifcondition = true; } else { if (cond_symbol == "<=") { if (isnum && int.Parse(a1 + string.Empty) <= int.Parse(a2 + string.Empty)) ifcondition = true; } } } } } }
 
             return ifcondition;
         }
@@ -282,8 +278,7 @@ namespace SplatyScriptParser
                         {
                             for(int index1 = 0; index1 < WhileCode.Count; index1++)
                             {
-                                string comand0 = WhileCode[index1];
-                                if (WhileCode[index1].ToLower() != "end_while") { this.DoComand(comand0); }
+                                if (WhileCode[index1].ToLower() != "end_while") { this.DoComand(WhileCode[index1]); }
                             }
                             while_end_condition = this.GetCondition(this.WhileCondition);
                             if (!while_end_condition) break;
@@ -446,7 +441,7 @@ namespace SplatyScriptParser
 
                     string oppeator = coms[2];
                     object val2 = this.GetValue(coms[3]);
-                    int meta_b = -2147483647;
+                    int meta_b = -int.MaxValue;
                     if (ContainsNum(val1 + string.Empty) && this.ContainsNum(val2 + string.Empty))
                     {
                         int val1_parse = int.Parse(val1 + string.Empty);
@@ -505,10 +500,9 @@ namespace SplatyScriptParser
                     string[] pars = typeget.Split('=');
                     string type1 = pars[0];
                     string value = pars[1];
-                    string metatype = type1;
 
                     Variable var = new Variable(varname, null, this.GetValue(value.Replace("%", " ")));
-                    var.Type = metatype;
+                    var.Type = type1;
                     if (this.ClassByName(var.Type) != null)
                     {
                         ComandRunner cc = this.ClassByName(var.Type);
@@ -523,7 +517,7 @@ namespace SplatyScriptParser
                                 }
                                 else
                                 {
-                                    Array array1 = new Array(var.Name + "." + var1.Name, System.Array.ConvertAll(((Array)var1).Values, value => value == null ? null : new Variable(value.Name, value.Type, value.Value)));
+                                    Array array1 = new Array(var.Name + "." + var1.Name, System.Array.ConvertAll(((Array)var1).Values, item => item == null ? null : new Variable(item.Name, item.Type, item.Value)));
                                     this.Variables.Add(array1);
                                 }
                             }
