@@ -77,7 +77,7 @@ namespace SplatyScriptParser
         public List<ComandRunner> Classes = new List<ComandRunner>();
         public bool ReadOnly = false;
         private ComandRunner CurrentClass;
-        private bool OpenedOther = false;
+        private bool OpenedIf = false;
         private bool OpenedClass = false;
         private bool OpenedWhile = false;
         private bool IfValue = false;
@@ -205,7 +205,7 @@ namespace SplatyScriptParser
 
             object a1 = this.GetValue(arg1);
             object a2 = this.GetValue(arg2);
-            bool isnum = ContainsNum(a1 + string.Empty) && this.ContainsNum(a2 + string.Empty);
+            bool isnum = IsNumber(a1 + string.Empty) && this.IsNumber(a2 + string.Empty);
 
             if (cond_symbol == "==") { if (a1 + string.Empty == a2 + string.Empty) ifcondition = true; }
             else { if (cond_symbol == "!=") { if (a2 + string.Empty != a1 + string.Empty) ifcondition = true; } else { if (cond_symbol == ">") { if (isnum && int.Parse(a1 + string.Empty) > int.Parse(a2 + string.Empty)) ifcondition = true; } else { if (cond_symbol == "<") { if (isnum && int.Parse(a1 + string.Empty) < int.Parse(a2 + string.Empty)) ifcondition = true; } else { if (cond_symbol == ">=") { if (isnum && int.Parse(a1 + string.Empty) >= int.Parse(a2 + string.Empty)) ifcondition = true; } else { if (cond_symbol == "<=") { if (isnum && int.Parse(a1 + string.Empty) <= int.Parse(a2 + string.Empty)) ifcondition = true; } } } } } }
@@ -213,7 +213,7 @@ namespace SplatyScriptParser
             return ifcondition;
         }
 
-        private bool ContainsNum(string obj) {
+        private bool IsNumber(string obj) {
             int num;
             return int.TryParse(obj, out num);
         }
@@ -309,11 +309,11 @@ namespace SplatyScriptParser
             else
             {
             
-                if (this.OpenedOther)
+                if (this.OpenedIf)
                 {
                     if (comand.ToLower() == "end_if")
                     {
-                        OpenedOther = false;
+                        OpenedIf = false;
                         IfValue = false;
                     }
                     if(!IfValue) return;
@@ -332,8 +332,8 @@ namespace SplatyScriptParser
                 {
                     int range1 = int.Parse(this.GetValue(coms[1]).ToString());
                     int range2 = int.Parse(this.GetValue(coms[2]).ToString());
-                    Variable vv = this.ByName(coms[3]);
-                    vv.Value = new Random().Next(range1, range2);
+                    Variable target = this.ByName(coms[3]);
+                    target.Value = new Random().Next(range1, range2);
                     return;
                 }
                 if (maincom == "return" && this.IsMethod)
@@ -407,8 +407,8 @@ namespace SplatyScriptParser
                 if (maincom == "call")
                 {
                     string resto = coms[1];
-                    string gg = this.GetValue(coms[1]) + string.Empty;
-                    coms[1] = gg;
+                    string funcname = this.GetValue(coms[1]) + string.Empty;
+                    coms[1] = funcname;
                     this.InvokeFunction(coms, 1);
                     coms[1] = resto;
                     return;
@@ -442,7 +442,7 @@ namespace SplatyScriptParser
                     string oppeator = coms[2];
                     object val2 = this.GetValue(coms[3]);
                     int meta_b = -int.MaxValue;
-                    if (ContainsNum(val1 + string.Empty) && this.ContainsNum(val2 + string.Empty))
+                    if (IsNumber(val1 + string.Empty) && this.IsNumber(val2 + string.Empty))
                     {
                         int val1_parse = int.Parse(val1 + string.Empty);
                         int val2_parse = int.Parse(val2 + string.Empty);
@@ -588,7 +588,7 @@ namespace SplatyScriptParser
                 if (maincom == "while") { this.OpenedWhile = true; this.WhileCondition = comand; return; }
                 if (maincom == "if") {
                     this.IfValue = GetCondition(comand);
-                    this.OpenedOther = true;
+                    this.OpenedIf = true;
                     return;
                 }
                 this.InvokeFunction(coms, 0);
@@ -626,11 +626,11 @@ namespace SplatyScriptParser
 
         private void SetValue(string[] coms) {
             Variable var = this.ByName(coms[1]);
-            object valii = this.GetValue(coms[2]);
+            object value = this.GetValue(coms[2]);
 
             if (var != null)
             {
-                var.Value = valii;
+                var.Value = value;
             }
             else
             {
@@ -647,11 +647,11 @@ namespace SplatyScriptParser
                             arr1.index = int.Parse(this.GetValue(two_args[1]) + string.Empty);
                             if(arr1.Values[arr1.index]==null)
                             {
-                                arr1.Values[arr1.index] = new Variable("_" + arr1.index, "generic", valii);
+                                arr1.Values[arr1.index] = new Variable("_" + arr1.index, "generic", value);
                             }
                             else
                             {
-                                arr1.Value = valii;
+                                arr1.Value = value;
                             }
                         }
                     }
