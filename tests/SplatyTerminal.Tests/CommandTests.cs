@@ -4,7 +4,7 @@ using Xunit;
 
 namespace SplatyTerminal.Tests
 {
-    public class JobTests
+    public class CommandTests
     {
         static string After(string output)
         {
